@@ -30,10 +30,10 @@ namespace EvoServiceInstaller
                 ZALBEZO_EVO_HOME = ZALBEZO_EVO_HOME.Substring(0, ZALBEZO_EVO_HOME.Length - 1);
             }
 
-            string supervisorPath = ZALBEZO_EVO_HOME + @"\bin\zalbezo-evo-service.exe";
-            if(!File.Exists(supervisorPath))
+            string serviceRunnerPath = ZALBEZO_EVO_HOME + @"\bin\zalbezo-evo-service.exe";
+            if(!File.Exists(serviceRunnerPath))
             {
-                Console.WriteLine("Error #2: Cannot access " + supervisorPath);
+                Console.WriteLine("Error #2: Cannot access " + serviceRunnerPath);
                 ExitOnError(2);
             }
             
@@ -57,7 +57,7 @@ namespace EvoServiceInstaller
             Console.Write("Creating the " + evoServiceName + " service.......");
             using (Process pTomcatInstaller = new Process())
             {
-                pTomcatInstaller.StartInfo.FileName = supervisorPath;
+                pTomcatInstaller.StartInfo.FileName = serviceRunnerPath;
                 pTomcatInstaller.StartInfo.Arguments = "\"//IS//" + evoServiceName + "\"" +
                     " --Startup=auto" +
                     " --DisplayName=\"" + evoServiceName + "\"" + 
@@ -103,25 +103,25 @@ namespace EvoServiceInstaller
             if (ServiceExists(evoServiceName))
             {
                 Console.Write("Starting the " + evoServiceName + " service.......");
-                using (Process pSObjectStarter = new Process()){
-                    pSObjectStarter.StartInfo.FileName = "sc.exe";
-                    pSObjectStarter.StartInfo.Arguments = "start " + "\"" + evoServiceName + "\"";
-                    pSObjectStarter.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
-                    pSObjectStarter.StartInfo.CreateNoWindow = true;
-                    pSObjectStarter.Start();
-                    pSObjectStarter.WaitForExit();
-                    if (pSObjectStarter.ExitCode != 0)
+                using (Process pSStarter = new Process()){
+                    pSStarter.StartInfo.FileName = "sc.exe";
+                    pSStarter.StartInfo.Arguments = "start " + "\"" + evoServiceName + "\"";
+                    pSStarter.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
+                    pSStarter.StartInfo.CreateNoWindow = true;
+                    pSStarter.Start();
+                    pSStarter.WaitForExit();
+                    if (pSStarter.ExitCode != 0)
                     {
                         Console.WriteLine("Failed.");
-                        Console.WriteLine("Error #" + pSObjectStarter.ExitCode + ": Cannot start service '" + evoServiceName + "'.");
-                        ExitOnError(pSObjectStarter.ExitCode);
+                        Console.WriteLine("Error #" + pSStarter.ExitCode + ": Cannot start service '" + evoServiceName + "'.");
+                        ExitOnError(pSStarter.ExitCode);
                     }
                 }
             }
 
             //Print out status of service
-            ServiceController serveiceController = new ServiceController(evoServiceName);
-            Console.WriteLine(evoServiceName + " service is currently {0}.", serveiceController.Status);
+            ServiceController serviceController = new ServiceController(evoServiceName);
+            Console.WriteLine(evoServiceName + " service is currently {0}.", serviceController.Status);
         }
 
         //Determine if a service exists.
