@@ -11,7 +11,7 @@ namespace PlatformDaemonInstaller
       if (args.Length != 1)
       {
         Console.WriteLine("Usage: PlatformDaemonInstaller <path to supervisor>");
-        exitOnError(0xa0);
+        exitOnError(160);
       }
 
       string installPath = args[0];
